@@ -82,17 +82,21 @@ namespace Tests
         }
 
         [Fact]
-        public void GetOverlayInfo_leaves_a_buffer_too_small_untouched()
+        public void GetOverlayInfo_writes_the_path_only_into_a_buffer_of_enough_characters()
         {
             IShellIconOverlayIdentifier handler = Create(typeof(_tordaRelIconOverlayHandlerCompleted));
-            IntPtr buffer = Marshal.AllocHGlobal(8);
+            string expected = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "completed.ico");
+            IntPtr buffer = Marshal.AllocHGlobal((expected.Length + 1) * 2);
             try
             {
-                Marshal.WriteInt64(buffer, 0x0123456789ABCDEF);
                 int iconIndex;
                 uint flags;
-                handler.GetOverlayInfo(buffer, 8, out iconIndex, out flags);
+                Marshal.WriteInt64(buffer, 0x0123456789ABCDEF);
+                handler.GetOverlayInfo(buffer, expected.Length, out iconIndex, out flags);
                 Assert.Equal(0x0123456789ABCDEF, Marshal.ReadInt64(buffer));
+
+                handler.GetOverlayInfo(buffer, expected.Length + 1, out iconIndex, out flags);
+                Assert.Equal(expected, Marshal.PtrToStringUni(buffer));
             }
             finally
             {

@@ -114,9 +114,9 @@ namespace IconOverlayHandlers
 
             byte[] bytes = System.Text.Encoding.Unicode.GetBytes(path);
 
-            // The strict less-than keeps two bytes spare beyond the terminator; if the path does
-            // not fit, the buffer stays untouched and S_OK is still returned.
-            if (bytes.Length + 2 < iconFileBufferSize)
+            // The buffer size counts characters; the path and its terminator must fit, else the
+            // buffer stays untouched and S_OK is still returned.
+            if (path.Length < iconFileBufferSize)
             {
                 for (int i = 0; i < bytes.Length; i++)
                 {
