@@ -75,8 +75,7 @@ namespace IconOverlayHandlers
             {
                 using (StreamReader sr = new StreamReader(filePath))
                 {
-                    string all = sr.ReadToEnd();
-                    return all;
+                    return sr.ReadToEnd();
                 }
             }
             catch (Exception)
@@ -106,12 +105,10 @@ namespace IconOverlayHandlers
         {
 
             //Get relative location of the file
-            String path = (OverlayIconFilePath);
+            String path = OverlayIconFilePath;
 
             // Unicode here is UTF-16, two bytes per character, so a 10-character path takes 20
             // bytes.
-            int l = System.Text.Encoding.Unicode.GetByteCount(path);
-
             byte[] bytes = System.Text.Encoding.Unicode.GetBytes(path);
 
             // The buffer size counts characters; the path and its terminator must fit, else the
