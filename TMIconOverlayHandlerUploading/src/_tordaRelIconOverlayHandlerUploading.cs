@@ -23,8 +23,8 @@ namespace TMIconOverlayHandlerUploading
 				// percent-escaped, so a folder with spaces arrives as "%20" until unescaped on the
 				// next line.
 				UriBuilder uri = new UriBuilder( sAssemblyCodeBase );
-				string sAssemblyFolder = System.Uri.UnescapeDataString( uri.Path );
-				return System.IO.Path.Combine( System.IO.Path.GetDirectoryName( sAssemblyFolder ), "uploading.ico" );
+				string sAssemblyPath = System.Uri.UnescapeDataString( uri.Path );
+				return System.IO.Path.Combine( System.IO.Path.GetDirectoryName( sAssemblyPath ), "uploading.ico" );
             }
         }
 
