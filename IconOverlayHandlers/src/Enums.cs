@@ -34,7 +34,7 @@ namespace IconOverlayHandlers
     }
 
     /// <summary>
-    /// Nothing in the shown code uses this enum.
+    /// Nothing in these handlers uses this enum.
     /// </summary>
     public enum PFSTATUS
     {
